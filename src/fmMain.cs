@@ -229,7 +229,6 @@ namespace PritaVio
             Location = new Point(workingArea.Right - Size.Width, workingArea.Bottom - Size.Height);
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             Application.ApplicationExit += OnApplicationExit;
-            InitializeComponent();
 
             TrayIcon.Visible = true;
             ShowInTaskbar = false;
@@ -259,6 +258,7 @@ namespace PritaVio
                     {
 
                         var ta = Newtonsoft.Json.JsonConvert.DeserializeObject<EvroRiaAction>(data);
+                        Program.BlockedItems.Push(data);
 
 
                         if (ta.actionType == "elevate")
@@ -296,7 +296,7 @@ namespace PritaVio
 
 
 
-                        var f = new fmElevated(data);
+                        var f = new fmRequestPermission(data);
                             f.Show();
                     }
                     catch
@@ -511,6 +511,7 @@ namespace PritaVio
             // TrayIcon
             // 
             this.TrayIcon.ContextMenuStrip = this.TrayIconContextMenu;
+            this.TrayIcon.Click += new System.EventHandler(this.TrayIcon_Click);
             try { if (System.IO.File.Exists(Program.ApplicationPath + "icon.ico"))
                     this.TrayIcon.Icon = new Icon(Program.ApplicationPath +  "icon.ico");
                 else
