@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Specialized;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,16 +15,33 @@ using Xunit;
 namespace PritaVio.Tests
 {
     /// <summary>
-    /// The tray program, started once as Program.Main starts it, with ProgramDataPath in a temp folder.
+    /// The tray program, started once as Program.Main starts it, with ProgramDataPath in a temp
+    /// folder that holds the service's settings, and a local server at App.config's ApiUrl.
     /// </summary>
     public class TrayApp
     {
         public readonly fmMain Main;
+        public readonly ApiServer Api = new ApiServer();
+        public static readonly string EndableId = Guid.NewGuid().ToString();
 
         public TrayApp()
         {
             Program.ProgramDataPath = Path.Combine(Path.GetTempPath(), "pritavio-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(Program.ProgramDataPath);
+            // One maintenance mode this user may end, one not endable, one for another user.
+            var now = DateTime.UtcNow;
+            File.WriteAllText(Program.ProgramDataPath + "settings.json", JsonConvert.SerializeObject(new
+            {
+                BrandName = "Acme",
+                TrayIcon = "(hide)",
+                MaintenanceModes = new[]
+                {
+                    new { MaintenanceId = EndableId, Type = "Installation", StartDate = now, EndDate = now.AddMinutes(20), Users = new[] { (Environment.UserDomainName + "\\" + Environment.UserName).ToUpper() }, PermitEnd = true },
+                    new { MaintenanceId = Guid.NewGuid().ToString(), Type = "Learning", StartDate = now, EndDate = now.AddMinutes(20), Users = new string[0], PermitEnd = false },
+                    new { MaintenanceId = Guid.NewGuid().ToString(), Type = "Elevation", StartDate = now, EndDate = now.AddMinutes(20), Users = new[] { "OTHER\\USER" }, PermitEnd = true },
+                }
+            }));
+
             var loaded = new ManualResetEventSlim();
             fmMain main = null;
             var ui = new Thread(() =>
@@ -50,9 +70,7 @@ namespace PritaVio.Tests
                 var line = System.Text.Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(action) + "\n");
                 pipe.Write(line, 0, line.Length);
             }
-            var until = DateTime.UtcNow.AddSeconds(15);
-            while (Program.BlockedItems.Count == before && DateTime.UtcNow < until)
-                Thread.Sleep(50);
+            WaitFor(() => Program.BlockedItems.Count > before);
         }
 
         public static EvroRiaAction Action(string path, string actionType = "execute")
@@ -61,23 +79,36 @@ namespace PritaVio.Tests
         }
 
         /// <summary>
+        /// Waits until the condition holds.
+        /// </summary>
+        public static bool WaitFor(Func<bool> condition, int timeoutMs = 15000)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    return false;
+                Thread.Sleep(100);
+            }
+            return true;
+        }
+
+        /// <summary>
         /// Waits for an open form of type T that matches.
         /// </summary>
         public static T WaitForForm<T>(Func<T, bool> match, int timeoutMs = 15000) where T : Form
         {
-            var until = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (DateTime.UtcNow < until)
+            T form = null;
+            WaitFor(() =>
             {
                 try
                 {
-                    var form = Application.OpenForms.OfType<T>().FirstOrDefault(match);
-                    if (form != null)
-                        return form;
+                    form = Application.OpenForms.OfType<T>().FirstOrDefault(match);
                 }
                 catch (InvalidOperationException) { }
-                Thread.Sleep(100);
-            }
-            return null;
+                return form != null;
+            }, timeoutMs);
+            return form;
         }
 
         public static object Field(object target, string name)
@@ -98,6 +129,56 @@ namespace PritaVio.Tests
         public static void Close(Form form)
         {
             form.Invoke(new Action(form.Close));
+        }
+    }
+
+    /// <summary>
+    /// The management server's calls as the tray makes them: records each one and answers a new
+    /// request id to a POST, OK to a GET.
+    /// </summary>
+    public class ApiServer
+    {
+        public class Call
+        {
+            public string Path;
+            public NameValueCollection Query;
+            public NameValueCollection Headers;
+            public string Body;
+        }
+
+        private readonly BlockingCollection<Call> calls = new BlockingCollection<Call>();
+
+        public ApiServer()
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(Program.GetApiUrl() + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var context = listener.GetContext();
+                    var call = new Call { Path = context.Request.Url.AbsolutePath, Query = context.Request.QueryString, Headers = context.Request.Headers };
+                    using (var reader = new StreamReader(context.Request.InputStream))
+                        call.Body = reader.ReadToEnd();
+                    calls.Add(call);
+                    var answer = System.Text.Encoding.UTF8.GetBytes(context.Request.HttpMethod == "POST" ? Guid.NewGuid().ToString() : "OK");
+                    context.Response.OutputStream.Write(answer, 0, answer.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// The next call to the path, or null when none comes in time.
+        /// </summary>
+        public Call Next(string path, int timeoutMs = 15000)
+        {
+            Call call;
+            while (calls.TryTake(out call, timeoutMs))
+                if (call.Path == path)
+                    return call;
+            return null;
         }
     }
 

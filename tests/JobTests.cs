@@ -1,0 +1,156 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+using PritaVio;
+using Xunit;
+
+namespace PritaVio.Tests
+{
+    [Collection("tray")]
+    public class JobTests
+    {
+        private readonly TrayApp app;
+
+        public JobTests(TrayApp app)
+        {
+            this.app = app;
+        }
+
+        /// <summary>
+        /// Sends the action to the pipe, fills in the dialog that opens and clicks the button.
+        /// </summary>
+        private static void Request(EvroRiaAction action, string button, string reason, string email)
+        {
+            TrayApp.Send(action);
+            var dialog = TrayApp.WaitForForm<fmRequestPermission>(f => f.Visible && TrayApp.FullPath(f) == action.fullpath);
+            dialog.Invoke(new Action(() =>
+            {
+                ((TextBox)TrayApp.Field(dialog, "txtReason")).Text = reason;
+                ((TextBox)TrayApp.Field(dialog, "txtEmailAddress")).Text = email;
+                ((CheckBox)TrayApp.Field(dialog, "chkSendFile")).Checked = false;
+                ((Button)TrayApp.Field(dialog, button)).PerformClick();
+            }));
+        }
+
+        private static string IgnoredBlocksFile()
+        {
+            return File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\EvroRia\IgnoredBlocks.json");
+        }
+
+        [Fact]
+        public void SendRequestPostsTheRequestAndIgnoresTheItemUnlessAnElevation()
+        {
+            var path = Path.GetTempFileName();
+            File.WriteAllText(path, "setup");
+            var elevate = TrayApp.Action(path, "elevate");
+            Request(elevate, "btnSendRequest", "", "");
+            Assert.NotNull(app.Api.Next("/requestpermissionjson.ashx"));
+            Thread.Sleep(1000);
+
+            Request(TrayApp.Action(path), "btnSendRequest", "need it\r\nfor work", "me@example.com");
+
+            var call = app.Api.Next("/requestpermissionjson.ashx");
+            Assert.Equal("1", call.Headers["StatusId"]);
+            Assert.Equal("True", call.Headers["SendNotification"]);
+            Assert.Equal("need it\r\nfor work", Encoding.UTF8.GetString(Convert.FromBase64String(call.Headers["RequestorReason"])));
+            Assert.Equal("me@example.com", call.Headers["RequestorEmailAddress"]);
+            Assert.Equal(Program.GetSha256Checksum(path), JsonConvert.DeserializeObject<EvroRiaAction>(call.Body).sha256);
+            var key = Program.ComputeSha256Hash(path + elevate.hash + "execute");
+            Assert.True(TrayApp.WaitFor(() => Program.IgnoredItems.ContainsKey(key) && IgnoredBlocksFile().Contains(key)));
+            Assert.False(Program.IgnoredItems.ContainsKey(Program.ComputeSha256Hash(path + elevate.hash + "elevate")));
+        }
+
+        [Fact]
+        public void LoginAsAdminRegistersTheRequestWithoutNotification()
+        {
+            Request(TrayApp.Action(Path.GetTempFileName()), "btnLoginAsAdmin", "", "");
+
+            var call = app.Api.Next("/requestpermissionjson.ashx");
+            Assert.Equal("11", call.Headers["StatusId"]);
+            Assert.Equal("False", call.Headers["SendNotification"]);
+        }
+
+        [Fact]
+        public void OverrideKeySaveWritesTheCode()
+        {
+            var code = "OVR-" + Guid.NewGuid();
+            Directory.CreateDirectory("c:/programdata/evroria");
+            app.Main.Invoke(new Action(() => TrayApp.Call(app.Main, "OverrideKeyMenuItem_Click", null, EventArgs.Empty)));
+            var form = TrayApp.WaitForForm<fmOverride>(f => true);
+
+            form.Invoke(new Action(() =>
+            {
+                ((TextBox)TrayApp.Field(form, "txtOverrideCode")).Text = code;
+                ((Button)TrayApp.Field(form, "btnOverride")).PerformClick();
+            }));
+
+            Assert.Equal(code, File.ReadAllText(@"c:\programdata\evroria\override.txt"));
+        }
+
+        [Fact]
+        public void MaintenanceWindowListsTheEndableModeOfThisUserAndEndsIt()
+        {
+            var window = TrayApp.WaitForForm<frmMaintenanceMode>(f => f.Visible);
+            var rows = (FlowLayoutPanel)TrayApp.Field(window, "flowLayoutPanel1");
+            Button end = null;
+            window.Invoke(new Action(() =>
+            {
+                Assert.Single(rows.Controls);
+                end = rows.Controls[0].Controls.OfType<Button>().Single();
+            }));
+            Assert.Matches(new Regex(@"^End \(\d\d:\d\d\)$"), end.Text);
+
+            window.Invoke(new Action(end.PerformClick));
+
+            Assert.True(TrayApp.WaitFor(() => !window.Visible, 3000));
+            Assert.Equal(TrayApp.EndableId, app.Api.Next("/api/maintenancemode").Headers["MaintenanceId"]);
+        }
+
+        [Fact]
+        public void InstallBannerShowsTheMessageAndEndsLearningMode()
+        {
+            var label = (Label)TrayApp.Field(app.Main, "lblInstallationInProgress");
+            var end = (Button)TrayApp.Field(app.Main, "btnEnd");
+            Action<bool> installMode = permitEnd => File.WriteAllText(Program.ProgramDataPath + "installmode.lock", JsonConvert.SerializeObject(new fmMain.InstallMode
+            {
+                endDateTime = DateTime.UtcNow.AddHours(1), method = "Installation Mode", appName = "Setup.exe", message = "%BrandName% %Mode% is on for %AppName%", permitEnd = permitEnd
+            }));
+            installMode(false);
+            File.WriteAllText(Program.ProgramDataPath + "maintenancemode.lock", "");
+
+            Assert.True(TrayApp.WaitFor(() => app.Main.Visible && label.Text == "Acme Installation Mode is on for Setup.exe"));
+            Assert.False(end.Visible);
+            installMode(true);
+            Assert.True(TrayApp.WaitFor(() => end.Visible));
+
+            app.Main.Invoke(new Action(end.PerformClick));
+
+            Assert.False(app.Main.Visible);
+            Assert.Equal(Program.ComputerId, app.Api.Next("/endlearningmode.ashx").Query["computerid"]);
+        }
+
+        [Fact]
+        public void TrayIconIsHiddenWhenTheSettingsSayHide()
+        {
+            Assert.True(TrayApp.WaitFor(() => !((NotifyIcon)TrayApp.Field(app.Main, "TrayIcon")).Visible));
+        }
+
+        [Fact]
+        public void ResetHistoryAnsweredYesForgetsTheIgnoredItems()
+        {
+            Program.IgnoredItems[Program.ComputeSha256Hash("old")] = true;
+            Program.SaveIgnoredBlocks();
+
+            app.Main.BeginInvoke(new Action(() => TrayApp.Call(app.Main, "clearIgnoreHistoryToolStripMenuItem_Click", null, EventArgs.Empty)));
+            var question = TrayApp.WaitForForm<Form>(f => f.Text == "Forget Previous Notifications");
+            question.Invoke(new Action(() => question.Controls.OfType<Button>().Single(b => b.Text == "Yes").PerformClick()));
+
+            Assert.True(TrayApp.WaitFor(() => Program.IgnoredItems.IsEmpty && IgnoredBlocksFile() == "{}"));
+        }
+    }
+}
