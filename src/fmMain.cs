@@ -190,7 +190,7 @@ namespace PritaVio
             path.StartFigure();
             path.AddArc(0, 0, 10, 10, 180, 90);
             path.AddLine(10, 0, Width - 10, 0);
-            path.AddArc(Width, 0, 10, 10, 270, 90);
+            path.AddArc(Width - 10, 0, 10, 10, 270, 90);
             path.AddLine(Width, 0, Width, Height);
             path.AddLine(Width, Height, 0, Height);
             path.CloseFigure();
@@ -386,7 +386,7 @@ namespace PritaVio
                     return;
 
 
-            if (System.IO.File.Exists(Program.ProgramDataPath + "maintenancemode.lock"))
+            if (System.IO.File.Exists(Program.ProgramDataPath + "installmode.lock"))
             {
 
                 using (var fs = new System.IO.FileStream(Program.ProgramDataPath + "installmode.lock", System.IO.FileMode.Open,
@@ -402,7 +402,7 @@ namespace PritaVio
 
                     string localValue = Environment.UserDomainName + "\\" + Environment.UserName;
 
-                if (installMode.endDateTime > DateTime.UtcNow && (string.IsNullOrEmpty(installMode.installModeUsers) || installMode.installModeUsers.ToLower() == localValue.ToLower() || installMode.installModeUsers == Environment.UserName.ToLower()))
+                if (installMode.endDateTime > DateTime.UtcNow && (string.IsNullOrEmpty(installMode.installModeUsers) || installMode.installModeUsers.ToLower() == localValue.ToLower() || installMode.installModeUsers.ToLower() == Environment.UserName.ToLower()))
                 {
                     string message = "%BrandName% %Mode% has been enabled.";
                     if (!string.IsNullOrEmpty(installMode.message))

@@ -20,14 +20,14 @@ namespace PritaVio
     public class fmRequestPermission : Form
     {
         /// <summary>
-        /// Static, so it is shared by every instance of this dialog. Each constructor call replaces
-        /// it, and the background workers read whatever is stored here when they run.
+        /// Each dialog keeps its own action and request, so dialogs open at the same time do not
+        /// overwrite each other's, and the background workers read this dialog's values.
         /// </summary>
-        private static EvroRiaAction Action = new EvroRiaAction();
-        public static bool UploadFile = false;
-        private static string RequestorEmailAddress = "";
-        private static string RequestorReason = "";
-        private static string RequestId = "";
+        private EvroRiaAction Action = new EvroRiaAction();
+        public bool UploadFile = false;
+        private string RequestorEmailAddress = "";
+        private string RequestorReason = "";
+        private string RequestId = "";
 
         private CheckBox chkSendFile;
         private TextBox txtReason;
@@ -82,15 +82,13 @@ namespace PritaVio
             if (File.Exists(Program.ApplicationPath + "logo.jpg"))
                 imgLogo.ImageLocation = Program.ApplicationPath + "logo.jpg";
             MinimumSize = new System.Drawing.Size(450, 100);
-            SetupRequest();
             FormBorderStyle = FormBorderStyle.FixedSingle;
             ControlBox = true;
             MinimizeBox = false;
             MaximizeBox = false;
             lblFullPath.Text = Action.fullpath;
-            // This runs after SetupRequest and overrides its Visible and Checked settings by
-            // action type. It does not change Enabled. For execute and elevate with UploadFile 0,
-            // the box is shown and checked but stays disabled.
+            // This sets Visible and Checked by action type. SetupRequest runs after it, so the
+            // UploadFile policy has the last word on the checkbox.
             if (Action.actionType == "elevate")
             {
                 lblRequestType.Text = "Request to Elevate an Application";
@@ -109,6 +107,7 @@ namespace PritaVio
                 chkSendFile.Visible = false;
                 chkSendFile.Checked = false;
             }
+            SetupRequest();
             Text = Program.BrandName;
             AcceptButton = btnSendRequest;
             txtEmailAddress.Text = Program.LastUsedEmailAddress;
@@ -118,7 +117,7 @@ namespace PritaVio
         private void SetupRequest()
         {
             // 0 hides the attach option, 1 lets the user choose (default on), and 2 forces it on
-            // without allowing a change. Any other value leaves the designer defaults.
+            // without allowing a change. Any other value leaves the box as Load set it.
             if (Action.requestDetails.UploadFile == 0)
             {
                 chkSendFile.Visible = false;
@@ -181,7 +180,7 @@ namespace PritaVio
             var url = "";
             try
             {
-                url = "https://upload.vendor.example/verify.ashx?" + Program.ComputerId + "&authkey=" + Program.ComputerAuthKey;
+                url = "https://upload.vendor.example/verify.ashx?computerid=" + Program.ComputerId + "&authkey=" + Program.ComputerAuthKey;
                 using (var client = new WebClient())
                 {
                     client.Headers.Add("sha256", sha256);
@@ -276,10 +275,11 @@ namespace PritaVio
                     return;
                 if (VerifyIfUploadRequired(Action.sha256))
                 {
-                    WebClientWithTimeout client = new WebClientWithTimeout();
-                    client.Headers.Add("Sha256", Action.sha256);
-                    client.UploadFile("https://upload.vendor.example/upload.ashx", "POST", Action.fullpath);
-                    client.Dispose();
+                    using (WebClientWithTimeout client = new WebClientWithTimeout())
+                    {
+                        client.Headers.Add("Sha256", Action.sha256);
+                        client.UploadFile("https://upload.vendor.example/upload.ashx", "POST", Action.fullpath);
+                    }
                 }
             }
             catch (Exception)
@@ -298,6 +298,12 @@ namespace PritaVio
 
         private void backgroundWorker2_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // As for a sent request, an empty id counts as failure, and no page is opened.
+            if (string.IsNullOrEmpty(RequestId))
+            {
+                MessageBox.Show("Unable to request permission");
+                return;
+            }
             string _url = "";
             ProcessStartInfo startInfo = new ProcessStartInfo();
             startInfo.UseShellExecute = true;
@@ -366,9 +372,9 @@ namespace PritaVio
             }
             RequestorEmailAddress = txtEmailAddress.Text;
             RequestorReason = txtReason.Text;
+            UploadFile = chkSendFile.Checked;
             backgroundWorker1.RunWorkerAsync();
             btnSendRequest.Enabled = false;
-            UploadFile = chkSendFile.Checked;
             CloseForm();
         }
 

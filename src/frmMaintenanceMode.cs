@@ -186,7 +186,8 @@ namespace PritaVio
                 // Rows are rebuilt only when the list changed. Otherwise only the countdown text
                 // is refreshed.
                 if (maintenanceModeJson != MaintenanceModeJson)
-                    flowLayoutPanel1.Controls.Clear();
+                    while (flowLayoutPanel1.Controls.Count > 0)
+                        flowLayoutPanel1.Controls[0].Dispose();
                 MaintenanceModeJson = maintenanceModeJson;
 
                 var vlblStatus = new Label[vSetting.MaintenanceModes.Count];
@@ -238,10 +239,12 @@ namespace PritaVio
                         vProgressBars[n].Enabled = true;
                         vProgressBars[n].Style = ProgressBarStyle.Blocks;
                         vProgressBars[n].Height = 22;
-                        // Value is set while Maximum is still the default 100, so it must not
-                        // exceed 100 at this point.
+                        // Value is set while Maximum is still the default 100, so it must lie
+                        // between 0 and 100 at this point. A mode that has not started yet is at 0.
                         if (percentage > 100)
                             percentage = 99;
+                        if (percentage < 0)
+                            percentage = 0;
                         vProgressBars[n].Value = Convert.ToInt32(percentage);
                         vProgressBars[n].Maximum = 110;
 

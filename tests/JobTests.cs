@@ -37,6 +37,15 @@ namespace PritaVio.Tests
             }));
         }
 
+        /// <summary>
+        /// Waits for the message that a request failed and closes it.
+        /// </summary>
+        private static void CloseUnableToRequestMessage()
+        {
+            var message = TrayApp.WaitForForm<Form>(f => f.GetType().Name == "MessageBoxForm" && (string)TrayApp.Field(f, "msgbox_text") == "Unable to request permission");
+            message.Invoke(new Action(() => message.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick()));
+        }
+
         private static string IgnoredBlocksFile()
         {
             return File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\EvroRia\IgnoredBlocks.json");
@@ -75,6 +84,11 @@ namespace PritaVio.Tests
             Request(elevate, "btnSendRequest", "", "");
             Assert.NotNull(app.Api.Next("/requestpermissionjson.ashx"));
             Thread.Sleep(1000);
+            var other = TrayApp.Action(Path.GetTempFileName());
+            other.requestDetails.UploadFile = 0;
+            TrayApp.Send(other);
+            var otherDialog = TrayApp.WaitForForm<fmRequestPermission>(f => f.Visible && TrayApp.FullPath(f) == other.fullpath);
+            otherDialog.Invoke(new Action(() => Assert.False(((CheckBox)TrayApp.Field(otherDialog, "chkSendFile")).Checked)));
 
             Request(TrayApp.Action(path), "btnSendRequest", "need it\r\nfor work", "me@example.com");
 
@@ -87,6 +101,19 @@ namespace PritaVio.Tests
             var key = Program.ComputeSha256Hash(path + elevate.hash + "execute");
             Assert.True(TrayApp.WaitFor(() => Program.IgnoredItems.ContainsKey(key) && IgnoredBlocksFile().Contains(key)));
             Assert.False(Program.IgnoredItems.ContainsKey(Program.ComputeSha256Hash(path + elevate.hash + "elevate")));
+
+            // The dialog opened first still sends its own item.
+            otherDialog.Invoke(new Action(((Button)TrayApp.Field(otherDialog, "btnSendRequest")).PerformClick));
+            Assert.Equal(other.fullpath, JsonConvert.DeserializeObject<EvroRiaAction>(app.Api.Next("/requestpermissionjson.ashx").Body).fullpath);
+
+            // A failed request after successful ones is reported and not ignored.
+            var failing = TrayApp.Action(Path.GetTempFileName());
+            app.Api.Failing = true;
+            Request(failing, "btnSendRequest", "", "");
+            Assert.NotNull(app.Api.Next("/requestpermissionjson.ashx"));
+            app.Api.Failing = false;
+            CloseUnableToRequestMessage();
+            Assert.False(Program.IgnoredItems.ContainsKey(Program.ComputeSha256Hash(failing.fullpath + failing.hash + "execute")));
         }
 
         [Fact]
@@ -97,6 +124,12 @@ namespace PritaVio.Tests
             var call = app.Api.Next("/requestpermissionjson.ashx");
             Assert.Equal("11", call.Headers["StatusId"]);
             Assert.Equal("False", call.Headers["SendNotification"]);
+
+            app.Api.Failing = true;
+            Request(TrayApp.Action(Path.GetTempFileName()), "btnLoginAsAdmin", "", "");
+            Assert.NotNull(app.Api.Next("/requestpermissionjson.ashx"));
+            app.Api.Failing = false;
+            CloseUnableToRequestMessage();
         }
 
         [Fact]
@@ -117,22 +150,20 @@ namespace PritaVio.Tests
         }
 
         [Fact]
-        public void MaintenanceWindowListsTheEndableModeOfThisUserAndEndsIt()
+        public void MaintenanceWindowListsTheEndableModesOfThisUserAndEndsThem()
         {
-            var window = TrayApp.WaitForForm<frmMaintenanceMode>(f => f.Visible);
+            var window = TrayApp.WaitForForm<frmMaintenanceMode>(f => f.Visible && ((FlowLayoutPanel)TrayApp.Field(f, "flowLayoutPanel1")).Controls.Count == 2);
             var rows = (FlowLayoutPanel)TrayApp.Field(window, "flowLayoutPanel1");
-            Button end = null;
-            window.Invoke(new Action(() =>
-            {
-                Assert.Single(rows.Controls);
-                end = rows.Controls[0].Controls.OfType<Button>().Single();
-            }));
-            Assert.Matches(new Regex(@"^End \(\d\d:\d\d\)$"), end.Text);
+            Button[] ends = null;
+            window.Invoke(new Action(() => ends = rows.Controls.Cast<Control>().Select(row => row.Controls.OfType<Button>().Single()).ToArray()));
+            Assert.Equal(2, ends.Length);
+            Assert.All(ends, end => Assert.Matches(new Regex(@"^End \(\d\d:\d\d\)$"), end.Text));
 
-            window.Invoke(new Action(end.PerformClick));
+            window.Invoke(new Action(() => Array.ForEach(ends, end => end.PerformClick())));
 
             Assert.True(TrayApp.WaitFor(() => !window.Visible, 3000));
-            Assert.Equal(TrayApp.EndableId, app.Api.Next("/api/maintenancemode").Headers["MaintenanceId"]);
+            var ended = new[] { app.Api.Next("/api/maintenancemode"), app.Api.Next("/api/maintenancemode") }.Select(call => call.Headers["MaintenanceId"]);
+            Assert.Equal(new[] { TrayApp.EndableId, TrayApp.NotStartedId }.OrderBy(id => id), ended.OrderBy(id => id));
         }
 
         [Fact]
@@ -142,13 +173,13 @@ namespace PritaVio.Tests
             var end = (Button)TrayApp.Field(app.Main, "btnEnd");
             Action<bool> installMode = permitEnd => File.WriteAllText(Program.ProgramDataPath + "installmode.lock", JsonConvert.SerializeObject(new fmMain.InstallMode
             {
-                endDateTime = DateTime.UtcNow.AddHours(1), method = "Installation Mode", appName = "Setup.exe", message = "%BrandName% %Mode% is on for %AppName%", permitEnd = permitEnd
+                endDateTime = DateTime.UtcNow.AddHours(1), method = "Installation Mode", appName = "Setup.exe", message = "%BrandName% %Mode% is on for %AppName%", permitEnd = permitEnd,
+                installModeUsers = Environment.UserName.ToUpper()
             }));
             installMode(false);
-            File.WriteAllText(Program.ProgramDataPath + "maintenancemode.lock", "");
 
             Assert.True(TrayApp.WaitFor(() => app.Main.Visible && label.Text == "Acme Installation Mode is on for Setup.exe"));
-            Assert.False(end.Visible);
+            app.Main.Invoke(new Action(() => Assert.False(end.Visible)));
             installMode(true);
             Assert.True(TrayApp.WaitFor(() => end.Visible));
 

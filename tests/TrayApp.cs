@@ -23,12 +23,14 @@ namespace PritaVio.Tests
         public readonly fmMain Main;
         public readonly ApiServer Api = new ApiServer();
         public static readonly string EndableId = Guid.NewGuid().ToString();
+        public static readonly string NotStartedId = Guid.NewGuid().ToString();
 
         public TrayApp()
         {
             Program.ProgramDataPath = Path.Combine(Path.GetTempPath(), "pritavio-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(Program.ProgramDataPath);
-            // One maintenance mode this user may end, one not endable, one for another user.
+            // Two maintenance modes this user may end, one of them not started yet, one not
+            // endable, one for another user.
             var now = DateTime.UtcNow;
             File.WriteAllText(Program.ProgramDataPath + "settings.json", JsonConvert.SerializeObject(new
             {
@@ -36,6 +38,7 @@ namespace PritaVio.Tests
                 TrayIcon = "(hide)",
                 MaintenanceModes = new[]
                 {
+                    new { MaintenanceId = NotStartedId, Type = "Learning", StartDate = now.AddMinutes(10), EndDate = now.AddMinutes(30), Users = new[] { (Environment.UserDomainName + "\\" + Environment.UserName).ToUpper() }, PermitEnd = true },
                     new { MaintenanceId = EndableId, Type = "Installation", StartDate = now, EndDate = now.AddMinutes(20), Users = new[] { (Environment.UserDomainName + "\\" + Environment.UserName).ToUpper() }, PermitEnd = true },
                     new { MaintenanceId = Guid.NewGuid().ToString(), Type = "Learning", StartDate = now, EndDate = now.AddMinutes(20), Users = new string[0], PermitEnd = false },
                     new { MaintenanceId = Guid.NewGuid().ToString(), Type = "Elevation", StartDate = now, EndDate = now.AddMinutes(20), Users = new[] { "OTHER\\USER" }, PermitEnd = true },
@@ -148,6 +151,11 @@ namespace PritaVio.Tests
 
         private readonly BlockingCollection<Call> calls = new BlockingCollection<Call>();
 
+        /// <summary>
+        /// While set, each call is recorded and answered 500.
+        /// </summary>
+        public bool Failing;
+
         public ApiServer()
         {
             var listener = new HttpListener();
@@ -163,6 +171,7 @@ namespace PritaVio.Tests
                         call.Body = reader.ReadToEnd();
                     calls.Add(call);
                     var answer = System.Text.Encoding.UTF8.GetBytes(context.Request.HttpMethod == "POST" ? Guid.NewGuid().ToString() : "OK");
+                    context.Response.StatusCode = Failing ? 500 : 200;
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
