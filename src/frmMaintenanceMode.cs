@@ -141,7 +141,7 @@ namespace PritaVio
                     // The maintenance id travels in a header, not the query string. The response
                     // body is ignored.
                     client.Headers.Add("MaintenanceId", id);
-                    string HtmlResult = client.DownloadString(url);
+                    client.DownloadString(url);
                 }
             }
             catch (Exception ex)
@@ -150,7 +150,7 @@ namespace PritaVio
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnEnd_Click(object sender, EventArgs e)
         {
             var vBtn = sender as Button;
             Console.WriteLine(vBtn.Name);
@@ -179,8 +179,7 @@ namespace PritaVio
             try
             {
                 ComputerSetting vSetting = JsonConvert.DeserializeObject<ComputerSetting>(Program.ComputerSettings);
-                // This local shadows the field of the same name. It indexes the row arrays and
-                // counts only rows that were shown.
+                // Indexes the row arrays and counts only rows that were shown.
                 int n = 0;
                 string maintenanceModeJson = JsonConvert.SerializeObject(vSetting.MaintenanceModes);
                 // Rows are rebuilt only when the list changed. Otherwise only the countdown text
@@ -209,14 +208,13 @@ namespace PritaVio
                         vMaintenanceModeCount++;
                     else
                         continue;
-                    // Dates are treated as UTC. remainingSeconds actually holds the elapsed time.
-                    // Example: start 10:00, end 10:30, now 10:10 gives total 1800, elapsed 600,
-                    // 33.3%, and 1200 seconds shown as "20:00".
+                    // Dates are treated as UTC. Example: start 10:00, end 10:30, now 10:10 gives
+                    // total 1800, elapsed 600, 33.3%, and 1200 seconds shown as "20:00".
                     var totalSeconds = (vMaintenanceMode.EndDate - vMaintenanceMode.StartDate).TotalSeconds;
-                    var remainingSeconds = (DateTime.UtcNow - vMaintenanceMode.StartDate).TotalSeconds;
+                    var elapsedSeconds = (DateTime.UtcNow - vMaintenanceMode.StartDate).TotalSeconds;
 
-                    var percentage = ((remainingSeconds / totalSeconds) * 100);
-                    var seconds = Convert.ToInt32(totalSeconds - remainingSeconds);
+                    var percentage = ((elapsedSeconds / totalSeconds) * 100);
+                    var seconds = Convert.ToInt32(totalSeconds - elapsedSeconds);
                     var t = TimeSpan.FromSeconds(seconds);
 
                     string timeString = t.ToString(@"mm\:ss");
@@ -280,7 +278,7 @@ namespace PritaVio
                         vProgressBars[n].MouseMove += fm_MouseMove;
                         vProgressBars[n].MouseUp += fm_MouseUp;
 
-                        vButton[n].Click += button1_Click;
+                        vButton[n].Click += btnEnd_Click;
 
                         flowLayoutPanel1.Controls.Add(vFlowLayoutPanels[n]);
 
@@ -315,6 +313,5 @@ namespace PritaVio
 
         private FlowLayoutPanel flowLayoutPanel1;
         private Timer timer1;
-        private int n = 1;
     }
 }
