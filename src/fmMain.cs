@@ -236,9 +236,9 @@ namespace PritaVio
 
 
             LoadBlockedFiles();
-            Task t1 = Task.Run(() => CreateNamedPipe());
-            Task t2 = Task.Run(() => ReadQueue());
-            Task t3 = Task.Run(() => ShowHideTrayIcon());
+            Task.Run(() => CreateNamedPipe());
+            Task.Run(() => ReadQueue());
+            Task.Run(() => ShowHideTrayIcon());
 
             timer1.Enabled = true;
             timer1.Interval = 1000;
@@ -464,7 +464,7 @@ namespace PritaVio
                 {
 
                     wc.Headers.Add("ComputerAuthKey", Program.ComputerAuthKey);
-                    string d = wc.DownloadString(url);
+                    wc.DownloadString(url);
 
 
                 }

@@ -238,10 +238,7 @@ namespace PritaVio
 
         private string Base64Encode(string input)
         {
-            string encodedstring = "";
-            var strArray = Encoding.UTF8.GetBytes(input);
-            encodedstring = Convert.ToBase64String(strArray);
-            return encodedstring;
+            return Convert.ToBase64String(Encoding.UTF8.GetBytes(input));
         }
 
         private void AddIgnoredItem(EvroRiaAction action, bool ignore)
@@ -358,7 +355,7 @@ namespace PritaVio
             }
         }
 
-        private void btnSendRequest_Click_1(object sender, EventArgs e)
+        private void btnSendRequest_Click(object sender, EventArgs e)
         {
             string _email = txtEmailAddress.Text.Trim();
             // The email is optional, so it is only validated when something was entered.
@@ -508,7 +505,7 @@ namespace PritaVio
             btnSendRequest.TabIndex = 4;
             btnSendRequest.Text = "Send Request";
             btnSendRequest.UseVisualStyleBackColor = false;
-            btnSendRequest.Click += btnSendRequest_Click_1;
+            btnSendRequest.Click += btnSendRequest_Click;
 
             flowLayoutPanel2.AutoSize = true;
             flowLayoutPanel2.AutoSizeMode = AutoSizeMode.GrowAndShrink;
