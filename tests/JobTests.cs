@@ -22,13 +22,15 @@ namespace PritaVio.Tests
         }
 
         /// <summary>
-        /// Sends the action to the pipe, fills in the dialog that opens and clicks the button.
+        /// Sends the action to the pipe, fills in the dialog that opens and clicks the button, on
+        /// the tray's UI thread: under Mono, Invoke on a dialog whose window is still being made
+        /// runs on the calling thread.
         /// </summary>
-        private static void Request(EvroRiaAction action, string button, string reason, string email)
+        private void Request(EvroRiaAction action, string button, string reason, string email)
         {
             TrayApp.Send(action);
-            var dialog = TrayApp.WaitForForm<fmRequestPermission>(f => f.Visible && TrayApp.FullPath(f) == action.fullpath);
-            dialog.Invoke(new Action(() =>
+            var dialog = TrayApp.WaitForDialog(action.fullpath);
+            app.Main.Invoke(new Action(() =>
             {
                 ((TextBox)TrayApp.Field(dialog, "txtReason")).Text = reason;
                 ((TextBox)TrayApp.Field(dialog, "txtEmailAddress")).Text = email;
@@ -87,8 +89,8 @@ namespace PritaVio.Tests
             var other = TrayApp.Action(Path.GetTempFileName());
             other.requestDetails.UploadFile = 0;
             TrayApp.Send(other);
-            var otherDialog = TrayApp.WaitForForm<fmRequestPermission>(f => f.Visible && TrayApp.FullPath(f) == other.fullpath);
-            otherDialog.Invoke(new Action(() => Assert.False(((CheckBox)TrayApp.Field(otherDialog, "chkSendFile")).Checked)));
+            var otherDialog = TrayApp.WaitForDialog(other.fullpath);
+            app.Main.Invoke(new Action(() => Assert.False(((CheckBox)TrayApp.Field(otherDialog, "chkSendFile")).Checked)));
 
             Request(TrayApp.Action(path), "btnSendRequest", "need it\r\nfor work", "me@example.com");
 
@@ -103,7 +105,7 @@ namespace PritaVio.Tests
             Assert.False(Program.IgnoredItems.ContainsKey(Program.ComputeSha256Hash(path + elevate.hash + "elevate")));
 
             // The dialog opened first still sends its own item.
-            otherDialog.Invoke(new Action(((Button)TrayApp.Field(otherDialog, "btnSendRequest")).PerformClick));
+            app.Main.Invoke(new Action(((Button)TrayApp.Field(otherDialog, "btnSendRequest")).PerformClick));
             Assert.Equal(other.fullpath, JsonConvert.DeserializeObject<EvroRiaAction>(app.Api.Next("/requestpermissionjson.ashx").Body).fullpath);
 
             // A failed request after successful ones is reported and not ignored.

@@ -129,6 +129,15 @@ namespace PritaVio.Tests
             return ((Label)Field(form, "lblFullPath")).Text;
         }
 
+        /// <summary>
+        /// Waits for the request dialog of the path to finish its Load, which ends by focusing the
+        /// reason box.
+        /// </summary>
+        public static fmRequestPermission WaitForDialog(string path)
+        {
+            return WaitForForm<fmRequestPermission>(f => f.Visible && FullPath(f) == path && f.ActiveControl == Field(f, "txtReason"));
+        }
+
         public static void Close(Form form)
         {
             form.Invoke(new Action(form.Close));
@@ -169,9 +178,9 @@ namespace PritaVio.Tests
                     var call = new Call { Path = context.Request.Url.AbsolutePath, Query = context.Request.QueryString, Headers = context.Request.Headers };
                     using (var reader = new StreamReader(context.Request.InputStream))
                         call.Body = reader.ReadToEnd();
-                    calls.Add(call);
                     var answer = System.Text.Encoding.UTF8.GetBytes(context.Request.HttpMethod == "POST" ? Guid.NewGuid().ToString() : "OK");
                     context.Response.StatusCode = Failing ? 500 : 200;
+                    calls.Add(call);
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
