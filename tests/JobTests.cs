@@ -23,14 +23,13 @@ namespace PritaVio.Tests
 
         /// <summary>
         /// Sends the action to the pipe, fills in the dialog that opens and clicks the button, on
-        /// the tray's UI thread: under Mono, Invoke on a dialog whose window is still being made
-        /// runs on the calling thread.
+        /// the dialog's own thread as a user's click is.
         /// </summary>
-        private void Request(EvroRiaAction action, string button, string reason, string email)
+        private static void Request(EvroRiaAction action, string button, string reason, string email)
         {
             TrayApp.Send(action);
             var dialog = TrayApp.WaitForDialog(action.fullpath);
-            app.Main.Invoke(new Action(() =>
+            dialog.Invoke(new Action(() =>
             {
                 ((TextBox)TrayApp.Field(dialog, "txtReason")).Text = reason;
                 ((TextBox)TrayApp.Field(dialog, "txtEmailAddress")).Text = email;
@@ -48,9 +47,18 @@ namespace PritaVio.Tests
             message.Invoke(new Action(() => message.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick()));
         }
 
+        /// <summary>
+        /// Reads the ignore history, "" before the tray first saves it, and lets the tray save it
+        /// meanwhile: File.ReadAllText shares the file for reading only, so a save by the tray at
+        /// that moment would fail.
+        /// </summary>
         private static string IgnoredBlocksFile()
         {
-            return File.ReadAllText(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\EvroRia\IgnoredBlocks.json");
+            var path = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\EvroRia\IgnoredBlocks.json";
+            if (!File.Exists(path))
+                return "";
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd();
         }
 
         [Fact]
@@ -90,7 +98,7 @@ namespace PritaVio.Tests
             other.requestDetails.UploadFile = 0;
             TrayApp.Send(other);
             var otherDialog = TrayApp.WaitForDialog(other.fullpath);
-            app.Main.Invoke(new Action(() => Assert.False(((CheckBox)TrayApp.Field(otherDialog, "chkSendFile")).Checked)));
+            otherDialog.Invoke(new Action(() => Assert.False(((CheckBox)TrayApp.Field(otherDialog, "chkSendFile")).Checked)));
 
             Request(TrayApp.Action(path), "btnSendRequest", "need it\r\nfor work", "me@example.com");
 
@@ -105,7 +113,7 @@ namespace PritaVio.Tests
             Assert.False(Program.IgnoredItems.ContainsKey(Program.ComputeSha256Hash(path + elevate.hash + "elevate")));
 
             // The dialog opened first still sends its own item.
-            app.Main.Invoke(new Action(((Button)TrayApp.Field(otherDialog, "btnSendRequest")).PerformClick));
+            otherDialog.Invoke(new Action(((Button)TrayApp.Field(otherDialog, "btnSendRequest")).PerformClick));
             Assert.Equal(other.fullpath, JsonConvert.DeserializeObject<EvroRiaAction>(app.Api.Next("/requestpermissionjson.ashx").Body).fullpath);
 
             // A failed request after successful ones is reported and not ignored.

@@ -97,7 +97,9 @@ namespace PritaVio.Tests
         }
 
         /// <summary>
-        /// Waits for an open form of type T that matches.
+        /// Waits for an open form of type T that matches, once its window is made. Under Mono a
+        /// form is open, and its Load has run, before it records the thread that made it, and
+        /// until then Invoke runs on the calling thread.
         /// </summary>
         public static T WaitForForm<T>(Func<T, bool> match, int timeoutMs = 15000) where T : Form
         {
@@ -106,7 +108,7 @@ namespace PritaVio.Tests
             {
                 try
                 {
-                    form = Application.OpenForms.OfType<T>().FirstOrDefault(match);
+                    form = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.InvokeRequired && match(f));
                 }
                 catch (InvalidOperationException) { }
                 return form != null;
@@ -129,13 +131,9 @@ namespace PritaVio.Tests
             return ((Label)Field(form, "lblFullPath")).Text;
         }
 
-        /// <summary>
-        /// Waits for the request dialog of the path to finish its Load, which ends by focusing the
-        /// reason box.
-        /// </summary>
         public static fmRequestPermission WaitForDialog(string path)
         {
-            return WaitForForm<fmRequestPermission>(f => f.Visible && FullPath(f) == path && f.ActiveControl == Field(f, "txtReason"));
+            return WaitForForm<fmRequestPermission>(f => f.Visible && FullPath(f) == path);
         }
 
         public static void Close(Form form)
