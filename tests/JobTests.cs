@@ -82,7 +82,7 @@ namespace PritaVio.Tests
                 TrayApp.Call(list, "lstBlockedItems_DoubleClick", lines, EventArgs.Empty);
             }));
 
-            Assert.NotNull(TrayApp.WaitForForm<fmRequestPermission>(f => f.Visible && TrayApp.FullPath(f) == second));
+            Assert.NotNull(TrayApp.WaitForDialog(second));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace PritaVio.Tests
             TrayApp.Send(ignored);
             TrayApp.Send(TrayApp.Action("/bin/ls"));
 
-            var dialog = TrayApp.WaitForForm<fmRequestPermission>(f => TrayApp.FullPath(f) == "/bin/ls");
+            var dialog = TrayApp.WaitForDialog("/bin/ls");
             Assert.NotNull(dialog);
             Assert.Null(TrayApp.WaitForForm<fmRequestPermission>(f => TrayApp.FullPath(f) == "/bin/sh", 0));
             TrayApp.Close(dialog);
